@@ -1,0 +1,75 @@
+using System.Net;
+using System.Net.Mail;
+using System;
+
+namespace WSJT_X_HrdLogLookup
+{
+	class Email
+	{
+		/// <summary>
+		/// Returns "1" on success, otherwise a readable error text; callers must compare against
+		/// "1" rather than test for empty.
+		/// </summary>
+		public String SendEmail(string toAddress, string subject, string message, string fromAddress, string username, string password, string smtp, int port)
+		{
+			// siden har eksempler til at sende via gmail https://support.google.com/accounts/answer/6010255?hl=en
+
+			var m = new MailMessage();
+			// MailAddress and To.Add throw FormatException on a malformed address before the try,
+			// so those errors reach the caller instead of the returned text.
+			m.From = new MailAddress(fromAddress);
+			m.To.Add(toAddress);
+			m.Subject = subject;
+			m.Body = message;
+
+			var s = new SmtpClient();
+			s.Host = smtp;
+			s.Port = port;
+			// SSL is always on, so the server given in smtp must accept a secured connection on
+			// the chosen port.
+			s.EnableSsl = true;
+			s.DeliveryMethod = SmtpDeliveryMethod.Network;
+			s.UseDefaultCredentials = false;
+			s.Credentials = new NetworkCredential(username, password);
+			// Ten seconds in milliseconds; a slower server ends up in the catch and is reported as
+			// a failure.
+			s.Timeout = 10000;
+
+			try
+			{
+				s.Send(m);
+				return "1"; // mail was sent ok
+			}
+			catch (Exception ex)
+			{
+				return "Fail to send e-mail. Errormessage:\r\n" + ex.Message;
+			}
+			finally
+			{
+				// Runs after either return, so the message is disposed on success and on failure
+				// alike.
+				m.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Only a FormatException counts as invalid; null or empty input raises other exceptions
+		/// that are not caught here.
+		/// </summary>
+		public bool isValid(string emailaddress)
+		{
+			try
+			{
+				MailAddress m = new MailAddress(emailaddress);
+
+				return true;
+			}
+			catch (FormatException)
+			{
+				return false;
+			}
+		}
+
+
+	}
+}
