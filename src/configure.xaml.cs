@@ -487,7 +487,7 @@ namespace WSJT_X_HrdLogLookup
 
 		private void fillComboBoxChooseHRD_DSN()
 		{
-			Dictionary<string, string> odbcList = new Dictionary<string, string>();
+			System.Collections.SortedList odbcList = new System.Collections.SortedList();
 			//get all (User and System) ODBC DSN's
 			odbcList = lookup.listAllDSN();
 			//add each DSN to combo box
