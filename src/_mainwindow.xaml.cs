@@ -363,11 +363,11 @@ namespace WSJT_X_HrdLogLookup
                     // Any unreadable or out-of-range value throws inside Convert.ToInt16. The
                     // empty catch then keeps the size and position set in the XAML.
                     int tmp = Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinTop"));
-                    if (Math.Abs(tmp) > SystemParameters.PrimaryScreenWidth)
+                    if (Math.Abs(tmp) > SystemParameters.PrimaryScreenHeight)
                         tmp = 10;
                     this.Top = (double)tmp;
                     tmp = Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinLeft"));
-                    if (Math.Abs(tmp) > SystemParameters.PrimaryScreenHeight)
+                    if (Math.Abs(tmp) > SystemParameters.PrimaryScreenWidth)
                         tmp = 10;
                     this.Left = (double)tmp;
                     this.Width = (double)Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinWidth"));
@@ -495,8 +495,8 @@ namespace WSJT_X_HrdLogLookup
         }
 
         /// <summary>
-        /// This returns the same "mode¤band" form that chkHRD_Log returns, so doCheck can split
-        /// both results the same way.
+        /// This returns the same "mode¤band" lines that chkHRD_Log returns, each ended by a line
+        /// break, so doCheck can split both results the same way.
         /// </summary>
         private string lookUpCallInLocalAdifLog(string callToLookup)
         {
@@ -514,6 +514,7 @@ namespace WSJT_X_HrdLogLookup
                         inLogStrings.Append(adif.getAdifItem("MODE", adifLine));
                         inLogStrings.Append('¤');
                         inLogStrings.Append(adif.getAdifItem("BAND", adifLine));
+                        inLogStrings.Append(Environment.NewLine);
                         LocalAdifLogWorkedCallOnTheseModeAndBand = inLogStrings.ToString();
                     }
                 }

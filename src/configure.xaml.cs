@@ -308,7 +308,7 @@ namespace WSJT_X_HrdLogLookup
 		/// Asks whether to save the pending edits. Returns true only for Cancel, which tells
 		/// Window_Closing to keep the window open. No clears configChanged before Close so that
 		/// Window_Closing does not ask a second time. Yes closes only if chkConfig left configOk
-		/// set; nothing in this class sets configOk to true.
+		/// set, that is when the saved configuration passed every check.
 		/// </summary>
 		bool exitHandlingWithCancel()
 		{
@@ -614,6 +614,7 @@ namespace WSJT_X_HrdLogLookup
 		{
 			bool chkPortOk = false;
 			bool chkIPOk = false;
+			configOk = true;
 			//check for xml config file
 			if (!File.Exists(xmlConfig.xmlConfigFile) || (!xmlConfig.xmlConfigSettingsTaxExists()))
 			{

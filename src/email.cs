@@ -15,10 +15,6 @@ namespace WSJT_X_HrdLogLookup
 			// siden har eksempler til at sende via gmail https://support.google.com/accounts/answer/6010255?hl=en
 
 			var m = new MailMessage();
-			// MailAddress and To.Add throw FormatException on a malformed address before the try,
-			// so those errors reach the caller instead of the returned text.
-			m.From = new MailAddress(fromAddress);
-			m.To.Add(toAddress);
 			m.Subject = subject;
 			m.Body = message;
 
@@ -37,6 +33,9 @@ namespace WSJT_X_HrdLogLookup
 
 			try
 			{
+				// A malformed or empty address throws here and comes back as the error text.
+				m.From = new MailAddress(fromAddress);
+				m.To.Add(toAddress);
 				s.Send(m);
 				return "1"; // mail was sent ok
 			}

@@ -69,6 +69,14 @@ namespace WSJT_X_HrdLogLookup
 				i++;
 			}
 
+			if (grid != string.Empty)
+			{
+				sb.Append(" GRIDSQUARE="+"\"");
+				sb.Append(grid);
+				sb.Append($"\"");
+				i++;
+			}
+
 			if (mode != string.Empty)
 			{
 				sb.Append(" MODE="+"\"");

@@ -493,11 +493,11 @@ namespace WSJT_X_HrdLogLookup
             {
                 // user
                 RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software");
-                // OpenSubKey returns null for a missing key; the next call then throws and the
-                // catch ends the whole scan, so one missing user key also skips the machine list.
-                reg = reg.OpenSubKey("ODBC");
-                reg = reg.OpenSubKey("ODBC.INI");
-                reg = reg.OpenSubKey("ODBC Data Sources");
+                // OpenSubKey returns null for a missing key, which is passed on, so a missing user
+                // key does not skip the machine list.
+                reg = reg?.OpenSubKey("ODBC");
+                reg = reg?.OpenSubKey("ODBC.INI");
+                reg = reg?.OpenSubKey("ODBC Data Sources");
                 if (reg != null)
                 {
                     foreach (var itemName in reg.GetValueNames())
@@ -505,12 +505,12 @@ namespace WSJT_X_HrdLogLookup
                         DSNitems.Add(itemName, null);
                     }
                 }
-                reg.Close();
+                reg?.Close();
                 // System
                 reg = Registry.LocalMachine.OpenSubKey("Software");
-                reg = reg.OpenSubKey("ODBC");
-                reg = reg.OpenSubKey("ODBC.INI");
-                reg = reg.OpenSubKey("ODBC Data Sources");
+                reg = reg?.OpenSubKey("ODBC");
+                reg = reg?.OpenSubKey("ODBC.INI");
+                reg = reg?.OpenSubKey("ODBC Data Sources");
                 if (reg != null)
                 {
                     foreach (var itemName in reg.GetValueNames())
@@ -526,7 +526,7 @@ namespace WSJT_X_HrdLogLookup
                         }
                     }
                 }
-                reg.Close();
+                reg?.Close();
             }
             catch
             {
@@ -536,8 +536,8 @@ namespace WSJT_X_HrdLogLookup
         }
 
         /// <summary>
-        /// Any difference from the built-in version counts as newer, including an older or empty
-        /// value from getFinalVersion.
+        /// Any difference from the built-in version counts as newer, including an older one; an
+        /// empty value from getFinalVersion (no answer) announces nothing.
         /// </summary>
         public void chkForNewVersion()
         {
@@ -545,7 +545,8 @@ namespace WSJT_X_HrdLogLookup
             // check to see if we has a new version
             misc m = new misc();
 
-            if (m.getFinalVersion() != currentVersion)
+            string finalVersion = m.getFinalVersion();
+            if (finalVersion != string.Empty && finalVersion != currentVersion)
             {
                 // getFinalVersion is called a second time here for the title, so the shown version
                 // can differ from the one compared.

@@ -15,14 +15,13 @@ namespace WSJT_X_HrdLogLookup
         {
             string myCurrentVersion = requestHTTP("http://updates.example/util/WSJT-X_HRD_log_lookup/getVersion.aspx?version=final").Trim();
 
-            // If the begin tag is missing, IndexOf gives -1, so startText equals the tag length
-            // minus one rather than failing early.
             int startText = myCurrentVersion.IndexOf(versionTextToFindBeginTag) + versionTextToFindBeginTag.Length;
             // This is a length, not a position. With the begin tag at 0 (length 20) and the end
             // tag at 25, it takes 5 characters.
             int endText = myCurrentVersion.IndexOf(versionTextToFindendTag) - startText;
-            // When either tag is absent, the length can be negative and Substring throws. Nothing
-            // here catches that.
+            // An unreachable server or an answer without both tags gives no version.
+            if (myCurrentVersion.IndexOf(versionTextToFindBeginTag) < 0 || endText < 0)
+                return string.Empty;
             return myCurrentVersion.Substring(startText, endText).Trim();
         } //getFinalVersion
 

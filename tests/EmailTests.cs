@@ -41,6 +41,10 @@ namespace WSJT_X_HrdLogLookup.Tests
         {
             string wrongPassword = email.SendEmail("me@example.org", "Test", "Test", "alerts@example.org", "alerts", "wrong", smtpServer, smtpPort);
             Assert.StartsWith("Fail to send e-mail.", wrongPassword);
+
+            // "Send test e-mail" with the Recipient box left empty.
+            string noRecipient = email.SendEmail("", "Test", "Test", "alerts@example.org", "alerts", "smtppass", smtpServer, smtpPort);
+            Assert.StartsWith("Fail to send e-mail.", noRecipient);
         }
     }
 }

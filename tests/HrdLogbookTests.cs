@@ -41,7 +41,7 @@ namespace WSJT_X_HrdLogLookup.Tests
 
             using (OdbcConnection conn = new OdbcConnection($"DSN={dsn};uid={user};pwd={password}"))
             {
-                OdbcCommand cmd = new OdbcCommand("SELECT COL_BAND, COL_MODE, COL_TIME_ON, COL_TIME_OFF, COL_MY_GRIDSQUARE FROM TABLE_HRD_CONTACTS_V01 WHERE COL_CALL = ?", conn);
+                OdbcCommand cmd = new OdbcCommand("SELECT COL_BAND, COL_MODE, COL_TIME_ON, COL_TIME_OFF, COL_GRIDSQUARE, COL_MY_GRIDSQUARE FROM TABLE_HRD_CONTACTS_V01 WHERE COL_CALL = ?", conn);
                 cmd.Parameters.AddWithValue("@call", call);
                 conn.Open();
                 using (OdbcDataReader row = cmd.ExecuteReader())
@@ -51,6 +51,7 @@ namespace WSJT_X_HrdLogLookup.Tests
                     Assert.Equal("FT8", row["COL_MODE"]);
                     Assert.Equal(new DateTime(2019, 1, 15, 12, 34, 0), row["COL_TIME_ON"]);
                     Assert.Equal(new DateTime(2019, 1, 15, 12, 34, 0), row["COL_TIME_OFF"]);
+                    Assert.Equal("FN42", row["COL_GRIDSQUARE"]);
                     Assert.Equal("JO65", row["COL_MY_GRIDSQUARE"]);
                 }
             }

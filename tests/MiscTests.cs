@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace WSJT_X_HrdLogLookup.Tests
@@ -16,6 +17,18 @@ namespace WSJT_X_HrdLogLookup.Tests
         {
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:8091/");
             Assert.Equal("1.5.0", m.getFinalVersion());
+        }
+
+        [Fact]
+        public void NoUpdateServerGivesNoVersion()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int freePort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + freePort + "/");
+            Assert.Equal("", m.getFinalVersion());
         }
     }
 }
