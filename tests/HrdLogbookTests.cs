@@ -1,7 +1,5 @@
 using System;
 using System.Data.Odbc;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace WSJT_X_HrdLogLookup.Tests
@@ -60,12 +58,7 @@ namespace WSJT_X_HrdLogLookup.Tests
         [Fact]
         public void QsoIsNotAddedWithNothingListening()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int freePort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            logToHrd.hrdPort = freePort;
+            logToHrd.hrdPort = FreePort.Get();
             Assert.False(logToHrd.addQGOtoHrdLog("DL1ABC", "1234", "20190115", "JO65", "JO62", "FT8", "-10", "-12", "20m", "14074000", "Germany", "OZ1XYZ", "", ""));
             Assert.StartsWith("error", logToHrd.chkHrdLogVersion());
         }

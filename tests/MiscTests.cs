@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace WSJT_X_HrdLogLookup.Tests
@@ -22,12 +21,7 @@ namespace WSJT_X_HrdLogLookup.Tests
         [Fact]
         public void NoUpdateServerGivesNoVersion()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int freePort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + freePort + "/");
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + FreePort.Get() + "/");
             Assert.Equal("", m.getFinalVersion());
         }
     }
