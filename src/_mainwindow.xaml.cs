@@ -154,7 +154,16 @@ namespace WSJT_X_HrdLogLookup
             IPEndPoint v = new IPEndPoint(IPAddress.Any, 0);
             if (c.Client != null)
             {
-                var receiveMsg = c.EndReceive(ar, ref v);
+                byte[] receiveMsg;
+                try
+                {
+                    receiveMsg = c.EndReceive(ar, ref v);
+                }
+                catch (ObjectDisposedException)
+                {
+                    // startRxUDP closed this socket for a new one; its callback chain ends here.
+                    return;
+                }
           
                 // The filter endpoint is built with port 0, so the port test always passes.
                 // Datagrams are only accepted from the configured address, or from any address
@@ -658,7 +667,9 @@ namespace WSJT_X_HrdLogLookup
                                         new Thread(() =>
                                         {
                                             Thread.CurrentThread.IsBackground = true;
-                                            string sendMailResult = this.eMail.SendEmail(this.xmlConfig.ReadValueFromXML("E-MailRecpAdr"), "WSJT-X decoded a new country, " + country, "The country: " + country + " (calling station: " + call.ToUpper() + ", QRG: " + this.lookup.getBand(QRG) + ") is not logged", this.xmlConfig.ReadValueFromXML("E-MailSenderAdr"), this.xmlConfig.ReadValueFromXML("SMTP-ServerUserName"), this.xmlConfig.ReadValueFromXML("SMTP-ServerPW"), this.xmlConfig.ReadValueFromXML("SMTP-ServerName"), int.Parse(this.xmlConfig.ReadValueFromXML("SMTP-ServerPort")));
+                                            // An empty port leaves 0, which SendEmail reports as an error.
+                                            int.TryParse(this.xmlConfig.ReadValueFromXML("SMTP-ServerPort"), out int smtpPort);
+                                            string sendMailResult = this.eMail.SendEmail(this.xmlConfig.ReadValueFromXML("E-MailRecpAdr"), "WSJT-X decoded a new country, " + country, "The country: " + country + " (calling station: " + call.ToUpper() + ", QRG: " + this.lookup.getBand(QRG) + ") is not logged", this.xmlConfig.ReadValueFromXML("E-MailSenderAdr"), this.xmlConfig.ReadValueFromXML("SMTP-ServerUserName"), this.xmlConfig.ReadValueFromXML("SMTP-ServerPW"), this.xmlConfig.ReadValueFromXML("SMTP-ServerName"), smtpPort);
                                             if (sendMailResult != "1")
                                                 MessageBox.Show("Error sending e-mail\r\n" + sendMailResult, "Please verify your configuration", MessageBoxButton.OK, MessageBoxImage.Hand);
                                         }).Start();
@@ -679,10 +690,11 @@ namespace WSJT_X_HrdLogLookup
                                             new Thread(() =>
                                             {
                                                 Thread.CurrentThread.IsBackground = true;
+                                                int.TryParse(this.xmlConfig.ReadValueFromXML("SMTP-ServerPort"), out int smtpPort);
                                                 string sendMailResult = this.eMail.SendEmail(this.xmlConfig.ReadValueFromXML("E-MailRecpAdr"),
                                                     "WSJT-X decoded a new country on " + this.lookup.getBand(QRG) + ", " + country,
                                                     countryTxt,
-                                                    this.xmlConfig.ReadValueFromXML("E-MailSenderAdr"), this.xmlConfig.ReadValueFromXML("SMTP-ServerUserName"), this.xmlConfig.ReadValueFromXML("SMTP-ServerPW"), this.xmlConfig.ReadValueFromXML("SMTP-ServerName"), int.Parse(this.xmlConfig.ReadValueFromXML("SMTP-ServerPort")));
+                                                    this.xmlConfig.ReadValueFromXML("E-MailSenderAdr"), this.xmlConfig.ReadValueFromXML("SMTP-ServerUserName"), this.xmlConfig.ReadValueFromXML("SMTP-ServerPW"), this.xmlConfig.ReadValueFromXML("SMTP-ServerName"), smtpPort);
                                                 if (sendMailResult != "1")
                                                     MessageBox.Show("Error sending e-mail\r\n" + sendMailResult, "Please verify your configuration", MessageBoxButton.OK, MessageBoxImage.Hand);
                                             }).Start();

@@ -21,9 +21,6 @@ namespace WSJT_X_HrdLogLookup
             {
                 if (adifLine != String.Empty)
                 {
-                    // Spaces are stripped from the whole line before the value is cut out, so
-                    // values that contain spaces come back without them.
-                    adifLine = adifLine.Replace(" ", string.Empty);
                     adifLine = adifLine.ToUpper();
                     adifPart = adifPart.ToUpper();
 
@@ -43,7 +40,9 @@ namespace WSJT_X_HrdLogLookup
                         }
                         else
                         {
-                            return adifLine.Substring(ValueStart + 1, ValueSize);
+                            // The value is cut out at its declared length, spaces counted, and
+                            // then its spaces are stripped, so it comes back without them.
+                            return adifLine.Substring(ValueStart + 1, ValueSize).Replace(" ", string.Empty);
                         }
                     }
                     else

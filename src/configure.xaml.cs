@@ -845,8 +845,9 @@ namespace WSJT_X_HrdLogLookup
 		private void btnTestHRDlogAccess_Click(object sender, RoutedEventArgs e)
 		{
 			// Access counts as working when the contacts table can be found through the chosen DSN
-			// with the entered username and password.
-			if (lookup.doesTableExist("TABLE_HRD_CONTACTS_V01", comboBoxChooseHRD_DSN.SelectedValue.ToString(), txtBoxUsername.Text, txtBoxPassword.Text))
+			// with the entered username and password. With no log chosen yet the DSN is empty and
+			// the test fails.
+			if (lookup.doesTableExist("TABLE_HRD_CONTACTS_V01", Convert.ToString(comboBoxChooseHRD_DSN.SelectedValue), txtBoxUsername.Text, txtBoxPassword.Text))
 			{
 				string logVersion = string.Empty;
 				// The log version is appended only when the version string does not contain
@@ -855,11 +856,11 @@ namespace WSJT_X_HrdLogLookup
 				{
 					logVersion = "\r\nHRD Log version detected: " + logToHrd.chkHrdLogVersion();
 				}
-				System.Windows.MessageBox.Show("Hamradio Deluxe log: " + comboBoxChooseHRD_DSN.SelectedValue.ToString() + " is ok" + logVersion, "Configuration information", MessageBoxButton.OK, MessageBoxImage.Information);
+				System.Windows.MessageBox.Show("Hamradio Deluxe log: " + Convert.ToString(comboBoxChooseHRD_DSN.SelectedValue) + " is ok" + logVersion, "Configuration information", MessageBoxButton.OK, MessageBoxImage.Information);
 			}
 			else
 			{
-				System.Windows.MessageBox.Show("Database: " + comboBoxChooseHRD_DSN.SelectedValue.ToString() + "\r\nis not a Hamradio Deluxe log or access is denied!", "Configuration error!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+				System.Windows.MessageBox.Show("Database: " + Convert.ToString(comboBoxChooseHRD_DSN.SelectedValue) + "\r\nis not a Hamradio Deluxe log or access is denied!", "Configuration error!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
 			}
 		}
 
@@ -898,12 +899,14 @@ namespace WSJT_X_HrdLogLookup
 		private void txtBox_SMTP_Port_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			int port;
-			// Any text that int.TryParse rejects removes its last character, so a typed non-digit
-			// is taken back and the caret moves to the end. An empty box is allowed.
+			// Any text that int.TryParse rejects loses its non-digits wherever they stand, or its
+			// last digit when it has none (a number too large), and the caret moves to the end.
+			// An empty box is allowed.
 			if (txtBox_SMTP_Port.Text != string.Empty && int.TryParse(txtBox_SMTP_Port.Text, out port) == false)
 			{
 				System.Windows.MessageBox.Show("This is a number only field", "SMTP port error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
-				txtBox_SMTP_Port.Text = txtBox_SMTP_Port.Text.Substring(0, txtBox_SMTP_Port.Text.Length - 1);
+				string digits = new string(txtBox_SMTP_Port.Text.Where(char.IsDigit).ToArray());
+				txtBox_SMTP_Port.Text = digits.Length < txtBox_SMTP_Port.Text.Length ? digits : digits.Substring(0, digits.Length - 1);
 				txtBox_SMTP_Port.Focus();
 				txtBox_SMTP_Port.CaretIndex = txtBox_SMTP_Port.Text.Length;
 			}
@@ -911,8 +914,10 @@ namespace WSJT_X_HrdLogLookup
 
 		private void butTestMail_Click(object sender, RoutedEventArgs e)
 		{
+			// An empty port box leaves 0, which SendEmail reports as an error.
+			int.TryParse(txtBox_SMTP_Port.Text, out int smtpPort);
 			string emailRes = email.SendEmail(txtBox_Recp_email.Text, "Test from HRD log lookup by ELDADEX", "This is a test e-mail. Your configuration is working :-)",
-			   						txtBox_Sender_email.Text, txtBox_SMTP_UserName.Text, txtBox_SMTP_PW.Text, txtBox_SMTP_Srv.Text, int.Parse(txtBox_SMTP_Port.Text));
+			   						txtBox_Sender_email.Text, txtBox_SMTP_UserName.Text, txtBox_SMTP_PW.Text, txtBox_SMTP_Srv.Text, smtpPort);
 			// SendEmail returns "1" on success. Any other string is shown to the user as the error
 			// text.
 			if (emailRes == "1")

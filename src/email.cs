@@ -19,8 +19,6 @@ namespace WSJT_X_HrdLogLookup
 			m.Body = message;
 
 			var s = new SmtpClient();
-			s.Host = smtp;
-			s.Port = port;
 			// SSL is always on, so the server given in smtp must accept a secured connection on
 			// the chosen port.
 			s.EnableSsl = true;
@@ -33,7 +31,10 @@ namespace WSJT_X_HrdLogLookup
 
 			try
 			{
-				// A malformed or empty address throws here and comes back as the error text.
+				// An empty server, a port that is not above 0 (an empty port box gives 0), or a
+				// malformed or empty address throws here and comes back as the error text.
+				s.Host = smtp;
+				s.Port = port;
 				m.From = new MailAddress(fromAddress);
 				m.To.Add(toAddress);
 				s.Send(m);
@@ -45,9 +46,10 @@ namespace WSJT_X_HrdLogLookup
 			}
 			finally
 			{
-				// Runs after either return, so the message is disposed on success and on failure
-				// alike.
+				// Runs after either return, so the message and the client are disposed on success
+				// and on failure alike.
 				m.Dispose();
+				s.Dispose();
 			}
 		}
 

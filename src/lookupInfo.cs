@@ -219,7 +219,8 @@ namespace WSJT_X_HrdLogLookup
 
                     hrdconn.Open();
 
-                    if (Convert.ToInt32(hrdcmd.ExecuteScalar()) > 0)
+                    // The count succeeds on an existing table, empty or not.
+                    if (Convert.ToInt32(hrdcmd.ExecuteScalar()) >= 0)
                     {
                         return true;
                     }
@@ -492,12 +493,10 @@ namespace WSJT_X_HrdLogLookup
             try
             {
                 // user
-                RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software");
-                // OpenSubKey returns null for a missing key, which is passed on, so a missing user
-                // key does not skip the machine list.
-                reg = reg?.OpenSubKey("ODBC");
-                reg = reg?.OpenSubKey("ODBC.INI");
-                reg = reg?.OpenSubKey("ODBC Data Sources");
+                // The key is opened by its whole path, so no parent key is left open. OpenSubKey
+                // returns null for a missing key, so a missing user key does not skip the machine
+                // list.
+                RegistryKey reg = Registry.CurrentUser.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources");
                 if (reg != null)
                 {
                     foreach (var itemName in reg.GetValueNames())
@@ -507,10 +506,7 @@ namespace WSJT_X_HrdLogLookup
                 }
                 reg?.Close();
                 // System
-                reg = Registry.LocalMachine.OpenSubKey("Software");
-                reg = reg?.OpenSubKey("ODBC");
-                reg = reg?.OpenSubKey("ODBC.INI");
-                reg = reg?.OpenSubKey("ODBC Data Sources");
+                reg = Registry.LocalMachine.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources");
                 if (reg != null)
                 {
                     foreach (var itemName in reg.GetValueNames())

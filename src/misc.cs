@@ -48,6 +48,8 @@ namespace WSJT_X_HrdLogLookup
                     }
                 }
                 while (bytes > 0);
+                // Closing the stream also closes the response and frees its connection.
+                myFileStream.Close();
 
                 //return HTML result
                 return myStringBuilder.ToString();

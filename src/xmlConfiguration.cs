@@ -85,9 +85,16 @@ namespace WSJT_X_HrdLogLookup
                 objXMLReader.XmlResolver = null;
                 XmlDocument objXMLDoc = new XmlDocument();
                 objXMLDoc.XmlResolver = null;
-                objXMLDoc.Load(objXMLReader);
-                // The reader is closed before Save so the same file can be overwritten.
-                objXMLReader.Close();
+                try
+                {
+                    objXMLDoc.Load(objXMLReader);
+                }
+                finally
+                {
+                    // The reader is closed before Save so the same file can be overwritten, and
+                    // also when a malformed file makes Load throw.
+                    objXMLReader.Close();
+                }
 
                 XmlNode nodeActualValue = objXMLDoc.DocumentElement.SelectSingleNode("/settings/" + pstrValueToRead);
 

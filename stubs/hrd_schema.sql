@@ -1,6 +1,6 @@
 -- Stand-in for the database behind HRD Logbook (not HRD itself): the one table that the program
 -- reads over ODBC and that "db add" of the TCP stand-in fills, a user for the DSN HRDLOG in
--- odbc.ini, and one QSO, since doesTableExist counts rows. Loading it again keeps what is logged.
+-- odbc.ini, and one QSO. Loading it again keeps what is logged.
 CREATE DATABASE IF NOT EXISTS HRD CHARACTER SET utf8mb4;
 CREATE USER IF NOT EXISTS 'hrd'@'localhost' IDENTIFIED BY 'hrdpass';
 CREATE USER IF NOT EXISTS 'hrd'@'%' IDENTIFIED BY 'hrdpass';

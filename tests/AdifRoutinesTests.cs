@@ -16,6 +16,9 @@ namespace WSJT_X_HrdLogLookup.Tests
             Assert.Equal("K1ABC", adif.getAdifItem("CALL", wsjtxLine));
             Assert.Equal("20M", adif.getAdifItem("band", wsjtxLine));
             Assert.Equal("FT8", adif.getAdifItem("MODE", wsjtxLine));
+
+            // A value with spaces, followed by another tag, is cut out at its declared length.
+            Assert.Equal("TNXFERQSO", adif.getAdifItem("COMMENT", "<comment:11>tnx fer QSO <name:4>John <eor>"));
         }
 
         [Fact]

@@ -45,6 +45,10 @@ namespace WSJT_X_HrdLogLookup.Tests
             // "Send test e-mail" with the Recipient box left empty.
             string noRecipient = email.SendEmail("", "Test", "Test", "alerts@example.org", "alerts", "smtppass", smtpServer, smtpPort);
             Assert.StartsWith("Fail to send e-mail.", noRecipient);
+
+            // "Send test e-mail" with the SMTP port box left empty, which gives port 0.
+            string noPort = email.SendEmail("me@example.org", "Test", "Test", "alerts@example.org", "alerts", "smtppass", smtpServer, 0);
+            Assert.StartsWith("Fail to send e-mail.", noPort);
         }
     }
 }
