@@ -5,14 +5,14 @@ namespace WSJT_X_HrdLogLookup
 {
     class UdpState
     {
-        internal UdpClient c;
-        internal IPEndPoint e;
+        internal UdpClient client;
+        internal IPEndPoint endPoint;
         /// <summary>
         /// Keeps both arguments together so they travel as one object.
         /// </summary>
-        internal UdpState(UdpClient c, IPEndPoint e)
+        internal UdpState(UdpClient client, IPEndPoint endPoint)
         {
-            this.c = c; this.e = e;
+            this.client = client; this.endPoint = endPoint;
         }
     }
 

@@ -149,15 +149,15 @@ namespace WSJT_X_HrdLogLookup
         private void DataReceived(IAsyncResult ar)
         {
            
-            UdpClient c = (UdpClient)((UdpState)ar.AsyncState).c;
-            IPEndPoint e = (IPEndPoint)((UdpState)ar.AsyncState).e;
-            IPEndPoint v = new IPEndPoint(IPAddress.Any, 0);
-            if (c.Client != null)
+            UdpClient client = ((UdpState)ar.AsyncState).client;
+            IPEndPoint allowedEndPoint = ((UdpState)ar.AsyncState).endPoint;
+            IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
+            if (client.Client != null)
             {
                 byte[] receiveMsg;
                 try
                 {
-                    receiveMsg = c.EndReceive(ar, ref v);
+                    receiveMsg = client.EndReceive(ar, ref remoteEndPoint);
                 }
                 catch (ObjectDisposedException)
                 {
@@ -168,10 +168,10 @@ namespace WSJT_X_HrdLogLookup
                 // The filter endpoint is built with port 0, so the port test always passes.
                 // Datagrams are only accepted from the configured address, or from any address
                 // when that setting is 0.0.0.0.
-                bool flag = e.Address.Equals(v.Address) || e.Address.Equals(IPAddress.Any);
-                bool flag2 = e.Port.Equals(v.Port)|| e.Port.Equals(0);
+                bool addressAllowed = allowedEndPoint.Address.Equals(remoteEndPoint.Address) || allowedEndPoint.Address.Equals(IPAddress.Any);
+                bool portAllowed = allowedEndPoint.Port.Equals(remoteEndPoint.Port)|| allowedEndPoint.Port.Equals(0);
                 
-                if ((flag && flag2))
+                if (addressAllowed && portAllowed)
                 {
                     if (receiveMsg.Length >= 30)
                     {
@@ -182,9 +182,9 @@ namespace WSJT_X_HrdLogLookup
                             // (little-endian on Windows), so the four bytes are copied in reverse.
                             // Example: 00 D6 D8 58 on the wire becomes 14080088 Hz, shown as
                             // "14.080 088 MHz".
-                            byte[] b4 = new byte[] { receiveMsg[29], receiveMsg[28], receiveMsg[27], receiveMsg[26] };
+                            byte[] frequencyBytes = new byte[] { receiveMsg[29], receiveMsg[28], receiveMsg[27], receiveMsg[26] };
 
-                            QRG = BitConverter.ToInt32(b4, 0);
+                            QRG = BitConverter.ToInt32(frequencyBytes, 0);
                             Dispatcher.Invoke(new Action(() => {
                                 Title = titleText + " - QRG: " + formatFrq(QRG, "", true) + logCheckDoneTime;
                             }));
@@ -205,9 +205,9 @@ namespace WSJT_X_HrdLogLookup
                             long logJulianDateOff = BitConverter.ToInt64(new byte[] { receiveMsg[29], 
                                     receiveMsg[28], receiveMsg[27], receiveMsg[26], receiveMsg[25], 
                                     receiveMsg[24], receiveMsg[23], receiveMsg[22] }, 0);
-                            byte[] b8 = new byte[] { receiveMsg[33], receiveMsg[32], receiveMsg[31], receiveMsg[30] };
+                            byte[] timeOffBytes = new byte[] { receiveMsg[33], receiveMsg[32], receiveMsg[31], receiveMsg[30] };
                             logDateOff = DT.ConvertJulianToDateTime(logJulianDateOff);
-                            int logTimeOffInt = BitConverter.ToInt32(b8, 0);
+                            int logTimeOffInt = BitConverter.ToInt32(timeOffBytes, 0);
                             logTimeOff = DT.ConvertJulianTimeToString(logTimeOffInt / 1000);
 
                             // Each text field is found by its length prefix, whose three high
@@ -271,7 +271,7 @@ namespace WSJT_X_HrdLogLookup
                                 // loop; nothing is written.
                                 do
                                 {
-                                    qsoAdded = this.logToHrd.addQGOtoHrdLog(logCall, logTimeOff, logDateOff,
+                                    qsoAdded = this.logToHrd.addQSOtoHrdLog(logCall, logTimeOff, logDateOff,
                                         this.xmlConfig.ReadValueFromXML("MyLocator"),
                                         logGridsquare,
                                         logMode,
@@ -341,8 +341,8 @@ namespace WSJT_X_HrdLogLookup
                 // The next receive is armed only while the socket is open. After startRxUDP closes
                 // the client, Client is null, and that ends this callback chain for the old
                 // socket.
-                if (c.Client != null)
-                    c.BeginReceive(new AsyncCallback(this.DataReceived), ar.AsyncState);
+                if (client.Client != null)
+                    client.BeginReceive(new AsyncCallback(this.DataReceived), ar.AsyncState);
       
                 // QRG starts at -1 and is set back to -1 when the socket is recreated. Setting it
                 // to 0 here makes the request below go out once per socket, and it is sent to the
@@ -354,8 +354,8 @@ namespace WSJT_X_HrdLogLookup
                         Title = this.titleText + " - Processing WSJT-X Band Activity window, it may take a moment...";
                     }));
                     byte[] sendBytes = new byte[] { 173, 188, 203, 218, 0, 0, 0, 2, 0, 0, 0, 7, 0, 0, 0, 6, 87, 83, 74, 84, 45, 88};
-                    c.Connect(v);
-                    c.Send(sendBytes, sendBytes.Length);
+                    client.Connect(remoteEndPoint);
+                    client.Send(sendBytes, sendBytes.Length);
                 }
 
             }
@@ -791,9 +791,9 @@ namespace WSJT_X_HrdLogLookup
 
         private void btnConfig_Click(object sender, RoutedEventArgs e)
         {
-            configure wcnfig = new configure();
-            wcnfig.ShowDialog();
-            wcnfig.Activate();
+            configure configWindow = new configure();
+            configWindow.ShowDialog();
+            configWindow.Activate();
             // The configure dialog may change or clear the own call, so the alert box visibility
             // is worked out again after it closes.
             if (this.xmlConfig.ReadValueFromXML("MyCall") != string.Empty)

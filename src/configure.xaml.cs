@@ -616,7 +616,7 @@ namespace WSJT_X_HrdLogLookup
 			bool chkIPOk = false;
 			configOk = true;
 			//check for xml config file
-			if (!File.Exists(xmlConfig.xmlConfigFile) || (!xmlConfig.xmlConfigSettingsTaxExists()))
+			if (!File.Exists(xmlConfig.xmlConfigFile) || (!xmlConfig.xmlConfigSettingsTagExists()))
 			{
 				System.Windows.MessageBox.Show("It seems like it's the first time you run this program. Some configuration needs to be taken care of.\r\nYou will be send to the configuration page", "Welcome to WSJT-X HRD log lookup", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
 				using (StreamWriter xmlConfigFile = File.CreateText(xmlConfig.xmlConfigFile))

@@ -21,7 +21,7 @@ namespace WSJT_X_HrdLogLookup
 		/// comparison only when later used. Values are inserted unescaped, so a double quote inside
 		/// a value ends that field early.
 		/// </summary>
-		public bool addQGOtoHrdLog(string call, string time_On_Off, string qso_Date, string my_grid, string grid, string mode, string rst_sent, string rst_rcvd, string band, string freq, string country, string localoperator, string comment, string name)
+		public bool addQSOtoHrdLog(string call, string time_On_Off, string qso_Date, string my_grid, string grid, string mode, string rst_sent, string rst_rcvd, string band, string freq, string country, string localoperator, string comment, string name)
 		{
 			int i = 0;
 

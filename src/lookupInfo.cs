@@ -127,17 +127,17 @@ namespace WSJT_X_HrdLogLookup
             // " and returned with a warning prefix, which callers get instead of a plain name.
             int allCountries = 0;
             string finalCountry = string.Empty;
-            foreach (var eleement in result)
+            foreach (var element in result)
             {
                 // do not use deleted
-                if (eleement.IndexOf("[deleted]") == -1)
+                if (element.IndexOf("[deleted]") == -1)
                 {
                     allCountries++;
                     if (allCountries > 1)
                     {
                         finalCountry = finalCountry + " - ";
                     }
-                    finalCountry = finalCountry + eleement;
+                    finalCountry = finalCountry + element;
                 }
             }
 

@@ -19,7 +19,7 @@ namespace WSJT_X_HrdLogLookup
             set { _xmlConfigFile = value; }
         } //xmlConfigFile
 
-        public bool xmlConfigSettingsTaxExists()
+        public bool xmlConfigSettingsTagExists()
         {
             try
             {
@@ -34,7 +34,7 @@ namespace WSJT_X_HrdLogLookup
             {
                 return false;
             } //catch
-        } //xmlConfigSettingsTaxExists
+        } //xmlConfigSettingsTagExists
 
         public string ReadValueFromXML(string pstrValueToRead)
         {
@@ -53,14 +53,14 @@ namespace WSJT_X_HrdLogLookup
 
                 // The name is joined into the XPath unescaped, so it may hold a path or predicate.
                 // Bad syntax lands in the catch and returns empty.
-                XPathExpression liaExpr = myXDocNav.Compile("/settings/" + pstrValueToRead);
-                XPathNodeIterator liaIterator = myXDocNav.Select(liaExpr);
+                XPathExpression settingExpr = myXDocNav.Compile("/settings/" + pstrValueToRead);
+                XPathNodeIterator settingIterator = myXDocNav.Select(settingExpr);
 
-                while (liaIterator.MoveNext())
+                while (settingIterator.MoveNext())
                 {
                     // Only the first match is returned. Its value is the concatenated text of all
                     // its descendants.
-                    return liaIterator.Current.Value;
+                    return settingIterator.Current.Value;
                 }
 
                 // An empty return means either "no such setting" or "empty value"; callers cannot

@@ -35,7 +35,7 @@ namespace WSJT_X_HrdLogLookup.Tests
         {
             string call = "T" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
 
-            Assert.True(logToHrd.addQGOtoHrdLog(call, "1234", "20190115", "JO65", "FN42", "FT8", "-10", "-12", "20m", "14074000", "Germany", "OZ1XYZ", "", ""));
+            Assert.True(logToHrd.addQSOtoHrdLog(call, "1234", "20190115", "JO65", "FN42", "FT8", "-10", "-12", "20m", "14074000", "Germany", "OZ1XYZ", "", ""));
 
             using (OdbcConnection conn = new OdbcConnection($"DSN={dsn};uid={user};pwd={password}"))
             {
@@ -59,7 +59,7 @@ namespace WSJT_X_HrdLogLookup.Tests
         public void QsoIsNotAddedWithNothingListening()
         {
             logToHrd.hrdPort = FreePort.Get();
-            Assert.False(logToHrd.addQGOtoHrdLog("DL1ABC", "1234", "20190115", "JO65", "JO62", "FT8", "-10", "-12", "20m", "14074000", "Germany", "OZ1XYZ", "", ""));
+            Assert.False(logToHrd.addQSOtoHrdLog("DL1ABC", "1234", "20190115", "JO65", "JO62", "FT8", "-10", "-12", "20m", "14074000", "Germany", "OZ1XYZ", "", ""));
             Assert.StartsWith("error", logToHrd.chkHrdLogVersion());
         }
     }
