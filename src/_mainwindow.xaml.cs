@@ -328,7 +328,7 @@ namespace WSJT_X_HrdLogLookup
                     StringBuilder tx = new StringBuilder();
                     foreach (Byte b in receiveMsg)
                         if (b > 31 && b < 128)
-                            tx.Append(Convert.ToChar(b).ToString());
+                            tx.Append(Convert.ToChar(b));
 
                     if (tx.Length > 7)
                         doCheck(tx.ToString());
@@ -374,13 +374,13 @@ namespace WSJT_X_HrdLogLookup
                     int tmp = Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinTop"));
                     if (Math.Abs(tmp) > SystemParameters.PrimaryScreenHeight)
                         tmp = 10;
-                    this.Top = (double)tmp;
+                    this.Top = tmp;
                     tmp = Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinLeft"));
                     if (Math.Abs(tmp) > SystemParameters.PrimaryScreenWidth)
                         tmp = 10;
-                    this.Left = (double)tmp;
-                    this.Width = (double)Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinWidth"));
-                    this.Height = (double)Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinHeight"));
+                    this.Left = tmp;
+                    this.Width = Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinWidth"));
+                    this.Height = Convert.ToInt16(this.xmlConfig.ReadValueFromXML("mainWinHeight"));
                 }
                 catch
                 {
@@ -399,10 +399,9 @@ namespace WSJT_X_HrdLogLookup
         {
             var currentSec = DateTime.Now.Second;
 
-            // The timer ticks every second, but Range(clrMainWinSec, 1) holds only 40, so this
-            // block runs once a minute at second 40. It does nothing until the first datagram has
-            // arrived.
-            if (QRG != -1 && Enumerable.Contains(Enumerable.Range(clrMainWinSec, 1), currentSec))
+            // The timer ticks every second, but this block runs once a minute, at second
+            // clrMainWinSec (40). It does nothing until the first datagram has arrived.
+            if (QRG != -1 && currentSec == clrMainWinSec)
             {
                 this.chkForUDPdataCnt++;
                 // The counter is reset by every datagram containing "WSJT-X". Reaching 2 means two

@@ -83,7 +83,7 @@ namespace WSJT_X_HrdLogLookup
                     value = winMinimumWidth; // if the form will be "out of touch" - use minum widt
                 Width = value;
 			}
-			catch (Exception xmlReadSettingsError)
+			catch
 			{
 				// do nothing
 			}
@@ -732,7 +732,7 @@ namespace WSJT_X_HrdLogLookup
 							throw new Exception();
 						}
 					}
-					catch (Exception PortError)
+					catch
 					{
 						configOk = false;
 						System.Windows.MessageBox.Show("Configuration incomplete, WSJT-X UDP Server Port is incorrect!\r\nThe value (" + xmlConfig.ReadValueFromXML("UDPPort") + ") cannot be used!", "Configuration error!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);

@@ -16,7 +16,7 @@ namespace WSJT_X_HrdLogLookup
                 // A null provider means the current culture, which does not matter for this
                 // all-digit pattern.
                 DateTime result = DateTime.ParseExact(strDate, format, null);
-                return result.ToString("yyyy-MM-dd").ToString();
+                return result.ToString("yyyy-MM-dd");
             }
             catch
             {
@@ -35,7 +35,7 @@ namespace WSJT_X_HrdLogLookup
             try
             {
                 DateTime result = DateTime.ParseExact(strTime.Substring(0, 4), format, null);
-                return result.ToString("HH:mm").ToString();
+                return result.ToString("HH:mm");
             }
             catch
             {
@@ -90,13 +90,11 @@ namespace WSJT_X_HrdLogLookup
         }
 
         /// <summary>
-        /// The local variable is not used; the result is the current UTC time as "yyyy-MM-dd
-        /// HH:mm".
+        /// The current UTC time as "yyyy-MM-dd HH:mm".
         /// </summary>
         public string getUTCnow()
         {
         	TimeZone zone = TimeZone.CurrentTimeZone;
-        	DateTime local = zone.ToLocalTime(DateTime.Now);
         	return zone.ToUniversalTime(DateTime.Now).ToString("yyyy-MM-dd HH:mm");
             
         }
@@ -107,7 +105,6 @@ namespace WSJT_X_HrdLogLookup
         /// </summary>
         public string ConvertJulianTimeToString(int secondsSinceMidnight)
         {
-            string time = string.Empty;
             int hours, minutes = 0;
 
             hours = secondsSinceMidnight / 3600;
@@ -127,7 +124,7 @@ namespace WSJT_X_HrdLogLookup
             DateTime dt;
 
             int Y, M, D;
-            double E, I, J, F, G;
+            double I, J, F;
             // Gregorian century correction: e counts the centuries since the calendar change, and
             // f removes the one leap day in four that is kept.
             double e = Math.Floor((julian - 1867216.25) / 36524.25);
@@ -149,9 +146,9 @@ namespace WSJT_X_HrdLogLookup
 
             // Because January and February belong to the next year, they subtract one year less.
             if (M == 1 || M == 2)
-                Y = Convert.ToInt32(Y - 4715);
+                Y = Y - 4715;
             else
-                Y = Convert.ToInt32(Y - 4716);
+                Y = Y - 4716;
 
             dt = new DateTime(Y, M, D);
 

@@ -17,18 +17,15 @@ namespace WSJT_X_HrdLogLookup
 
 		/// <summary>
 		/// Builds one "db add {KEY="value" ...}" command and sends it; empty arguments are left
-		/// out, but a null argument is not equal to string.Empty and fails at Append-free
-		/// comparison only when later used. Values are inserted unescaped, so a double quote inside
+		/// out, but a null argument is not equal to string.Empty and is sent as an empty value.
+		/// Values are inserted unescaped, so a double quote inside
 		/// a value ends that field early.
 		/// </summary>
 		public bool addQSOtoHrdLog(string call, string time_On_Off, string qso_Date, string my_grid, string grid, string mode, string rst_sent, string rst_rcvd, string band, string freq, string country, string localoperator, string comment, string name)
 		{
-			int i = 0;
-
 			string s;
 
 			StringBuilder sb = new StringBuilder();
-			sb.Clear();
 			sb.Append("db add {");
 
 			if (call != string.Empty)
@@ -36,7 +33,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append("CALL="+$"\"");
 				sb.Append(call);
 				sb.Append($"\"");
-				i++;
 			}
 
 			// One time is used for both TIME_ON and TIME_OFF, so every contact is logged with zero
@@ -46,11 +42,9 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" TIME_ON="+"\"");
 				sb.Append(time_On_Off);
 				sb.Append($"\"");
-				i++;
 				sb.Append(" TIME_OFF="+"\"");
 				sb.Append(time_On_Off);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (qso_Date != string.Empty)
@@ -58,7 +52,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" QSO_DATE="+"\"");
 				sb.Append(qso_Date);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (my_grid != string.Empty)
@@ -66,7 +59,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" MY_GRIDSQUARE="+"\"");
 				sb.Append(my_grid);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (grid != string.Empty)
@@ -74,7 +66,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" GRIDSQUARE="+"\"");
 				sb.Append(grid);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (mode != string.Empty)
@@ -82,7 +73,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" MODE="+"\"");
 				sb.Append(mode);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (rst_sent != string.Empty)
@@ -90,7 +80,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" RST_SENT="+"\"");
 				sb.Append(rst_sent);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (rst_rcvd != string.Empty)
@@ -98,7 +87,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" RST_RCVD="+"\"");
 				sb.Append(rst_rcvd);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (band != string.Empty)
@@ -106,7 +94,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" BAND="+"\"");
 				sb.Append(band);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (freq != string.Empty)
@@ -114,7 +101,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" FREQ="+"\"");
 				sb.Append(freq);
 				sb.Append($"\"");
-				i++;
 			}
 
 
@@ -123,7 +109,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" COUNTRY="+"\"");
 				sb.Append(country);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (localoperator != string.Empty)
@@ -131,7 +116,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" OPERATOR="+"\"");
 				sb.Append(localoperator);
 				sb.Append($"\"");
-				i++;
 			}
 
 
@@ -140,7 +124,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" COMMENT="+"\"");
 				sb.Append(comment);
 				sb.Append($"\"");
-				i++;
 			}
 
 			if (name != string.Empty)
@@ -148,7 +131,6 @@ namespace WSJT_X_HrdLogLookup
 				sb.Append(" NAME="+"\"");
 				sb.Append(name);
 				sb.Append($"\"");
-				i++;
 			}
 
 

@@ -408,7 +408,7 @@ namespace WSJT_X_HrdLogLookup
                         sb.Append(DT.strToDT(col_time_off_Ymd, coltimeon));
                         sb.Append(Environment.NewLine);
 
-                        result = result + sb.ToString();;
+                        result = result + sb.ToString();
                     }
                        
                 }

@@ -32,7 +32,7 @@ namespace WSJT_X_HrdLogLookup
                 StringBuilder myStringBuilder = new StringBuilder();
 
                 byte[] myReadBuffer = new byte[1024];
-                Stream myFileStream = ((HttpWebResponse)((HttpWebRequest)WebRequest.Create(URL)).GetResponse()).GetResponseStream();
+                Stream myFileStream = WebRequest.Create(URL).GetResponse().GetResponseStream();
 
                 string myString = null;
                 int bytes = 0;

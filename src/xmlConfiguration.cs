@@ -102,7 +102,7 @@ namespace WSJT_X_HrdLogLookup
                 if (nodeActualValue == null)
                 {
                     // Create Element node from xml string
-                    XmlTextReader readerTemp = new XmlTextReader(new System.IO.StringReader(string.Format("<" + pstrValueToRead + "></" + pstrValueToRead + ">")));
+                    XmlTextReader readerTemp = new XmlTextReader(new System.IO.StringReader("<" + pstrValueToRead + "></" + pstrValueToRead + ">"));
                     // The name becomes raw markup here. A name that is not a valid element name
                     // throws and returns false.
                     XmlNode elementTemp = objXMLDoc.ReadNode(readerTemp);
