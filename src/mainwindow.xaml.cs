@@ -194,8 +194,8 @@ namespace WSJT_X_HrdLogLookup
                         {
                             int startIdx = 30;
                             int nextStart = 0;
-                            string logCall = String.Empty, logGridsquare=String.Empty, logMode=String.Empty, logSrxRepo=String.Empty, logStxRepo = String.Empty, 
-                                logMsg1=string.Empty, logMsg2 = string.Empty, logOpName= string.Empty;
+                            string logCall = String.Empty, logGridsquare=String.Empty, logMode=String.Empty, logRstSent=String.Empty, logRstRcvd = String.Empty, 
+                                logMsg1=string.Empty, logName = string.Empty, logComment= string.Empty;
                             int counter = 1;
                             string logDateOff = string.Empty, logTimeOff =string.Empty;
                             // Bytes 22 to 29 are reversed the same way to give a 64-bit day
@@ -240,19 +240,19 @@ namespace WSJT_X_HrdLogLookup
                                                 logMode = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
                                                 break;
                                             case 5:
-                                                logSrxRepo = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
+                                                logRstSent = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
                                                 break;
                                             case 6:
-                                                logStxRepo = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
+                                                logRstRcvd = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
                                                 break;
                                             case 7:
                                                 logMsg1 = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
                                                 break;
                                             case 8:
-                                                logOpName = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
+                                                logComment = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
                                                 break;
                                             case 9:
-                                                logMsg2 = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
+                                                logName = Encoding.UTF8.GetString(receiveMsg, startIdx + 1, lOctetsLength);
                                                 break;
 
                                         }
@@ -275,12 +275,12 @@ namespace WSJT_X_HrdLogLookup
                                         this.xmlConfig.ReadValueFromXML("MyLocator"),
                                         logGridsquare,
                                         logMode,
-                                        logSrxRepo,
-                                        logStxRepo,
+                                        logRstSent,
+                                        logRstRcvd,
                                         this.lookup.getBand(QRG),
                                         QRG.ToString(), this.lookup.getCountryFromCall(logCall),
                                         this.xmlConfig.ReadValueFromXML("MyCall"),
-                                        logOpName, logMsg2);
+                                        logComment, logName);
                                     if (qsoAdded)
                                     {
                                         Dispatcher.Invoke(new Action(() => {
