@@ -537,7 +537,7 @@ namespace WSJT_X_HrdLogLookup
         /// </summary>
         public void chkForNewVersion()
         {
-            string currentVersion = "1.4.7";
+            string currentVersion = WSJT_X_HrdLogLookupVersion.AssemblyInfo.AssemblyFileVersion;
             // check to see if we has a new version
             misc m = new misc();
 

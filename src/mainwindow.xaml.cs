@@ -22,7 +22,7 @@ namespace WSJT_X_HrdLogLookup
     {
         #region Variables
 
-        public const string AssemblyFileVersion = "1.4.7";
+        public const string AssemblyFileVersion = WSJT_X_HrdLogLookupVersion.AssemblyInfo.AssemblyFileVersion;
         public static string txtBoxNotWorkedContriesSave = string.Empty;
         private dateAndTime DT = new dateAndTime();
         private xmlConfiguration xmlConfig = new xmlConfiguration();
