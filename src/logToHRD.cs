@@ -18,8 +18,7 @@ namespace WSJT_X_HrdLogLookup
 		/// <summary>
 		/// Builds one "db add {KEY="value" ...}" command and sends it; empty arguments are left
 		/// out, but a null argument is not equal to string.Empty and is sent as an empty value.
-		/// Values are inserted unescaped, so a double quote inside
-		/// a value ends that field early.
+		/// Values are inserted unescaped, so a double quote inside a value ends that field early.
 		/// </summary>
 		public bool addQSOtoHrdLog(string call, string time_On_Off, string qso_Date, string my_grid, string grid, string mode, string rst_sent, string rst_rcvd, string band, string freq, string country, string localoperator, string comment, string name)
 		{
